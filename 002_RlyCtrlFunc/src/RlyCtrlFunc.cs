@@ -282,7 +282,6 @@ namespace RlyCtrlFunc
             relay_work_mode = new string[32];
 
             InitializeComponent();
-            initClient();
         }
 
         private readonly ITcpClient _client = new TcpClient();
@@ -500,8 +499,8 @@ namespace RlyCtrlFunc
         private void RlyCtrlFunc_Load(object sender, EventArgs e)
         {
             InitGraphDisp();
-            // This runs again on Load so that the address, port and tag set after construction are
-            // applied to the client.
+            // This runs on Load, once, so that the address, port and tag set after construction are
+            // applied to the client and its handlers are subscribed once.
             initClient();
         }
 

@@ -157,10 +157,10 @@ namespace RlyCtrlFunc
             }
             //读取ico图像信息
             tbPathON.Text = IniHelper.INIGetStringValue(inifile, "RLY_ON_IMAGE", 
-                String.Format("relay{0:D02}", this.cur_tag_index), Application.StartupPath + "\\\\DefaultICO\\default_relay_on.png");
+                String.Format("relay{0:D02}", this.cur_tag_index), Path.Combine(Application.StartupPath, "DefaultICO", "default_relay_on.png"));
 
             tbPathOFF.Text = IniHelper.INIGetStringValue(inifile, "RLY_OFF_IMAGE", 
-                String.Format("relay{0:D02}", this.cur_tag_index), Application.StartupPath + "\\\\DefaultICO\\default_relay_off.png");
+                String.Format("relay{0:D02}", this.cur_tag_index), Path.Combine(Application.StartupPath, "DefaultICO", "default_relay_off.png"));
 
             pbRlyOn.Image = Image.FromFile(tbPathON.Text);
             pbRlyOff.Image = Image.FromFile(tbPathOFF.Text);
