@@ -99,9 +99,9 @@ namespace HPSocket.Tcp
                 return false;
             }
             _socket = socket;
-            _closed = new TaskCompletionSource<bool>();
+            TaskCompletionSource<bool> closed = _closed = new TaskCompletionSource<bool>();
             HasStarted = true;
-            new Thread(() => Run(socket, _closed)) { IsBackground = true }.Start();
+            new Thread(() => Run(socket, closed)) { IsBackground = true }.Start();
             return true;
         }
 
@@ -119,17 +119,25 @@ namespace HPSocket.Tcp
                     OnReceive?.Invoke(this, buffer.Take(length).ToArray());
                 }
             }
-            catch (SocketException ex)
+            catch (SocketException ex) when (HasStarted)
             {
                 operation = SocketOperation.Receive;
                 error_code = ex.ErrorCode;
             }
-            catch (ObjectDisposedException)
+            catch (Exception ex) when (ex is SocketException || ex is InvalidOperationException)
             {
+                // Stop was called, or a handler's window is gone.
             }
             HasStarted = false;
             socket.Close();
-            OnClose?.Invoke(this, operation, error_code);
+            try
+            {
+                OnClose?.Invoke(this, operation, error_code);
+            }
+            catch (InvalidOperationException)
+            {
+                // The handler's window is gone: its host is closing.
+            }
             closed.TrySetResult(true);
         }
 
@@ -152,6 +160,7 @@ namespace HPSocket.Tcp
         {
             if (!HasStarted)
                 return;
+            HasStarted = false;
             try
             {
                 _socket.Shutdown(SocketShutdown.Both);
@@ -172,7 +181,7 @@ namespace HPSocket.Tcp
         /// </summary>
         public Task WaitAsync()
         {
-            return HasStarted ? _closed.Task : Task.CompletedTask;
+            return (_socket == null) ? Task.CompletedTask : _closed.Task;
         }
     }
 }
