@@ -60,7 +60,7 @@ namespace HPSocket.Tcp
     public class TcpClient : ITcpClient
     {
         private Socket _socket;
-        private TaskCompletionSource<bool> _closed = new TaskCompletionSource<bool>();
+        private TaskCompletionSource<bool> _closed;
 
         public object Tag { get; set; }
         public string Address { get; set; }
