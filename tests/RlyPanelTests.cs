@@ -152,7 +152,6 @@ namespace Tests
         {
             string log_file = Path.Combine(Application.StartupPath, "LogData", "127.0.0.1", "Log" + DateTime.Now.ToString("yyyy_MM_dd") + ".txt");
             int lines_before = File.Exists(log_file) ? File.ReadAllLines(log_file).Length : 0;
-            Array.Clear(Rly.rec_relay_status, 0, 32);
             using (Socket board = Connect())
             {
                 MouseDown(Relay(5), MouseButtons.Left);
@@ -160,18 +159,23 @@ namespace Tests
                 board.Send(Encoding.ASCII.GetBytes("RELAY-SET-255,5,1,OK"));
                 Assert.True(Pump(() => File.Exists(log_file) && File.ReadAllLines(log_file).Length > lines_before));
                 Expect(board, "RELAY-STATE-255");
-                board.Send(Encoding.ASCII.GetBytes("RELAY-STATE-255,0,0,0,16,OK"));
+                Image off_image = Relay(5).BackgroundImage;
+                panel.btn_on_image_path[5] = Path.Combine(Application.StartupPath, "moved.png");
+                board.Send(Encoding.ASCII.GetBytes("RELAY-STATE-255,0,0,0,48,OK"));
 
                 Assert.True(Pump(() => ShowsIcon(Relay(5), icon_on)));
+                Assert.Throws<ArgumentException>(() => off_image.Width);
                 Assert.True(ShowsIcon(Relay(4), icon_off));
+                Assert.Null(Relay(6).BackgroundImage);
                 Pump(() => false, 300);
                 string[] added = File.ReadAllLines(log_file).Skip(lines_before).ToArray();
                 Assert.Single(added);
                 Assert.EndsWith("Content: RELAY-SET-255,5,1,OK, Description:SET RELAY(5) ON.", added[0]);
                 Assert.True(Logged("Send CONTROL_ANY_CHANNEL:<Display ASCII: RELAY-SET-255,5,1>"));
-                Assert.True(Logged("OnReceive(), data length: 27,<Display ASCII:RELAY-STATE-255,0,0,0,16,OK>"));
+                Assert.True(Logged("OnReceive(), data length: 27,<Display ASCII:RELAY-STATE-255,0,0,0,48,OK>"));
 
-                // The next click on the relay, now on, switches it off.
+                // The next click on the relay, now on, switches it off, whatever another board reports.
+                Rly.RlyMsgCmd.ParsePacket(Encoding.ASCII.GetBytes("RELAY-STATE-255,0,0,0,0,OK"), 2);
                 MouseDown(Relay(5), MouseButtons.Left);
                 Expect(board, "RELAY-SET-255,5,0");
 
@@ -179,6 +183,44 @@ namespace Tests
                 Assert.True(Pump(() => Find("btnConnect").Text == "Connect"));
                 Assert.True(Logged("OnClose(), socket operation: Close"));
             }
+        }
+
+        [Fact]
+        public void RightClick_EditsTheRelayInTheIni_EvenWithAMovedIcon()
+        {
+            string ini_file = Path.Combine(Application.StartupPath, "Settings", "127.0.0.1.ini");
+            string moved_icon = Path.Combine(Application.StartupPath, "moved.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(ini_file));
+            File.WriteAllLines(ini_file, new[] { "[RLY_NAME]", "relay03=Fan", "[RLY_ON_IMAGE]", "relay03=" + moved_icon });
+            ShowPanel();
+            string shown = null;
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                // Plays the user in the dialog, then closes whatever is still open, such as the message
+                // that confirms the update.
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != frm).ToArray())
+                    {
+                        if (open is RlyCtrlFunc.frmIcoEdit && shown == null)
+                        {
+                            shown = open.Controls["tbRlyName"].Text + "|" + open.Controls["tbPathON"].Text + "|" + (((PictureBox)open.Controls["pbRlyOff"]).Image != null);
+                            ((RadioButton)open.Controls["rbTouch"]).Checked = true;
+                            ((Button)open.Controls["btnApply"]).PerformClick();
+                        }
+                        else if (open.DialogResult == DialogResult.None)
+                            open.Close();
+                    }
+                };
+                timer.Start();
+                MouseDown(Relay(3), MouseButtons.Right);
+            }
+
+            Assert.Equal("Fan|" + moved_icon + "|True", shown);
+            Assert.Equal("Fan", Model.IniHelper.INIGetStringValue(ini_file, "RLY_NAME", "relay03", ""));
+            Assert.Equal("touch", Model.IniHelper.INIGetStringValue(ini_file, "RLY_MODE", "relay03", ""));
+            Assert.Equal(moved_icon, Model.IniHelper.INIGetStringValue(ini_file, "RLY_ON_IMAGE", "relay03", ""));
+            Assert.Equal(icon_off, Model.IniHelper.INIGetStringValue(ini_file, "RLY_OFF_IMAGE", "relay03", ""));
         }
 
         [Fact]
@@ -210,8 +252,8 @@ namespace Tests
         [Fact]
         public void RefusedConnect_IsLogged()
         {
-            listener.Stop();
             ShowPanel();
+            listener.Stop();
 
             Find("btnConnect").PerformClick();
 

@@ -188,8 +188,8 @@ namespace RlyCtrlFunc
                                     for (int i = 0; i < 32; i++)
                                     {
                                         // Bit i maps to relay i+1. The result goes into the static
-                                        // rec_relay_status, which toggle clicks later use to
-                                        // choose the opposite state.
+                                        // rec_relay_status; toggle clicks use their own board's
+                                        // rly_state instead.
                                         if ((rcv_packet.rly_state & (1 << i)) == 0)
                                             rec_relay_status[i] = false;
                                         else
@@ -258,6 +258,10 @@ namespace RlyCtrlFunc
         public static int[] tmr_intval = new int[32];
         public static string rly_control_mode = "click";
         private string file_path = "";
+        /// <summary>
+        /// This board's last polled state mask, which toggle clicks use to choose the opposite state.
+        /// </summary>
+        private uint rly_state { get; set; }
 
         private static string iniFilePath = Application.StartupPath + "\\cfg.ini";
 
@@ -314,9 +318,13 @@ namespace RlyCtrlFunc
                     // buttons, have no image and are skipped.
                     if ((Convert.ToInt32(((Button)ctrl).Tag) < 33))
                     {
-                        // Button tag n shows bit n-1 of the state mask.
+                        // Button tag n shows bit n-1 of the state mask. The image it replaces is
+                        // disposed, and a missing icon file shows no image.
                         int btn_index = Convert.ToInt32(((Button)ctrl).Tag);
-                        ((Button)ctrl).BackgroundImage = ((rcv_data & (1 << (btn_index - 1))) == 0) ? Bitmap.FromFile(btn_off_image_path[btn_index - 1]) : Bitmap.FromFile(btn_on_image_path[btn_index - 1]);
+                        Image old_image = ((Button)ctrl).BackgroundImage;
+                        string image_path = ((rcv_data & (1 << (btn_index - 1))) == 0) ? btn_off_image_path[btn_index - 1] : btn_on_image_path[btn_index - 1];
+                        ((Button)ctrl).BackgroundImage = File.Exists(image_path) ? Bitmap.FromFile(image_path) : null;
+                        old_image?.Dispose();
                     }
                 }
                 
@@ -362,7 +370,8 @@ namespace RlyCtrlFunc
                 if (i < 32)
                 {
                     btn.BackgroundImageLayout = ImageLayout.Center;
-                    btn.BackgroundImage = Bitmap.FromFile(btn_image_path[i]);
+                    if (File.Exists(btn_image_path[i]))
+                        btn.BackgroundImage = Bitmap.FromFile(btn_image_path[i]);
                     btn.TextAlign = ContentAlignment.BottomCenter;
                 }
                 btn.Parent = grbCtrl;
@@ -412,6 +421,7 @@ namespace RlyCtrlFunc
 
 
                 }
+                frm.Dispose();
 
             }
             else if (e.Button == MouseButtons.Left)
@@ -435,9 +445,9 @@ namespace RlyCtrlFunc
                     {
                         Task t = new Task(() =>
                         {
-                            // The toggle target comes from the last polled state. The state is
-                            // read again 200 ms later so the button images follow the change.
-                            Send(RlyMsgType.CONTROL_ANY_CHANNEL, RlyMsgCmd.ControlAnyChannel((byte)select_relay_tag, !rec_relay_status[select_relay_tag - 1]), client_tag);
+                            // The toggle target comes from this board's last polled state. The state
+                            // is read again 200 ms later so the button images follow the change.
+                            Send(RlyMsgType.CONTROL_ANY_CHANNEL, RlyMsgCmd.ControlAnyChannel((byte)select_relay_tag, (rly_state & (1u << (select_relay_tag - 1))) == 0), client_tag);
                             Thread.Sleep(200);
                             Send(RlyMsgType.GET_ALL_RLY_STATE, RlyMsgCmd.GetAllRlyState(), client_tag);
                         });
@@ -469,7 +479,7 @@ namespace RlyCtrlFunc
             int btn_index = Convert.ToInt32(((Button)sender).Tag);
             if (btn_index <= 32)
             {
-                Send(RlyMsgType.CONTROL_ANY_CHANNEL, RlyMsgCmd.ControlAnyChannel((byte)btn_index, !rec_relay_status[btn_index - 1]),client_tag);
+                Send(RlyMsgType.CONTROL_ANY_CHANNEL, RlyMsgCmd.ControlAnyChannel((byte)btn_index, (rly_state & (1u << (btn_index - 1))) == 0),client_tag);
             }
             else
             {
@@ -719,6 +729,7 @@ namespace RlyCtrlFunc
                         delegate (object o, EventArgs a)
                         {
                             // Button images are changed on the UI thread.
+                            rly_state = rcv_packet.rly_state;
                             SetBtnBackImage(rcv_packet.rly_state);
                         }
                         )
@@ -779,13 +790,13 @@ namespace RlyCtrlFunc
                 {
                     if (!byte.TryParse(str_arr[i], out series_tmp))
                         continue;
-                    // Each set bit adds its position within that byte, from 1 to 8, followed by a
+                    // Each set bit adds its relay number, counted from bit 0 of the last byte, and a
                     // comma.
                     for (int j = 0; j < 8; j++)
                     {
                         if ((series_tmp & (1 << j)) != 0)
                         {
-                            relayIndex += string.Format("{0},", j + 1);
+                            relayIndex += string.Format("{0},", (4 - i) * 8 + j + 1);
                         }
                     }
                 }
@@ -801,7 +812,7 @@ namespace RlyCtrlFunc
                     {
                         if ((series_tmp & (1 << j)) != 0)
                         {
-                            relayIndex += string.Format("{0},", j + 1);
+                            relayIndex += string.Format("{0},", (2 - i) * 8 + j + 1);
                         }
                     }
                 }

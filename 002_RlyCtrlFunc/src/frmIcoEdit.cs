@@ -74,7 +74,9 @@ namespace RlyCtrlFunc
 
         private void btnPathON_Click(object sender, EventArgs e)
         {
-            // A cancelled pick leaves both the path and the preview empty.
+            // A cancelled pick leaves both the path and the preview empty. The old preview is
+            // disposed, which releases its file.
+            pbRlyOn.Image?.Dispose();
             pbRlyOn.Image = null;
             tbPathON.Text = getFilePath("ICO For Relay ON");
             if (tbPathON.Text != "")
@@ -85,6 +87,7 @@ namespace RlyCtrlFunc
 
         private void btnPathOFF_Click(object sender, EventArgs e)
         {
+            pbRlyOff.Image?.Dispose();
             pbRlyOff.Image = null;
             tbPathOFF.Text = getFilePath("ICO For Relay OFF");
             if (tbPathOFF.Text != "")
@@ -162,8 +165,11 @@ namespace RlyCtrlFunc
             tbPathOFF.Text = IniHelper.INIGetStringValue(inifile, "RLY_OFF_IMAGE", 
                 String.Format("relay{0:D02}", this.cur_tag_index), Path.Combine(Application.StartupPath, "DefaultICO", "default_relay_off.png"));
 
-            pbRlyOn.Image = Image.FromFile(tbPathON.Text);
-            pbRlyOff.Image = Image.FromFile(tbPathOFF.Text);
+            // An icon file that was moved or deleted leaves its preview empty; its path stays shown.
+            if (File.Exists(tbPathON.Text))
+                pbRlyOn.Image = Image.FromFile(tbPathON.Text);
+            if (File.Exists(tbPathOFF.Text))
+                pbRlyOff.Image = Image.FromFile(tbPathOFF.Text);
         }
 
         protected override void Dispose(bool disposing)
@@ -171,6 +177,11 @@ namespace RlyCtrlFunc
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                pbRlyOn.Image?.Dispose();
+                pbRlyOff.Image?.Dispose();
             }
             base.Dispose(disposing);
         }
