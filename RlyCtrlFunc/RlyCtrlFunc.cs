@@ -381,9 +381,8 @@ namespace RlyCtrlFunc
             // The height is the number of rows, rounded up, times the button height, plus 30. With
             // 7 columns, 34 buttons take 5 rows, giving 5*120+30 = 630.
             int height = (34 % numCol == 0) ? (34 / numCol) * btn_height + 30 : (34 / numCol + 1) * btn_height + 30;
-            // The group box width is the columns times 134 plus 20, because PacketHeadLength is
-            // 20.
-            grbCtrl.Size = new System.Drawing.Size(numCol * btn_width + PacketHeadLength, height);
+            // The group box width is the columns times 134 plus a 20 pixel margin.
+            grbCtrl.Size = new System.Drawing.Size(numCol * btn_width + 20, height);
             // The extra 85 pixels below the grid leave room for the Connect and Remove buttons.
             this.Size = new System.Drawing.Size(grbCtrl.Width, grbCtrl.Height + 85);
 
@@ -593,7 +592,7 @@ namespace RlyCtrlFunc
 
         private void initClient()
         {
-            _client.SocketBufferSize = 4096;
+            _client.SocketBufferSize = MaxPacketSize;
             _client.Tag = client_tag;
             _client.Async = true;
             _client.Address = client_ip ==null? "127.0.0.1" : client_ip;
