@@ -96,14 +96,14 @@ namespace ADCtrlFunc
                     // Label Tag encodes the role: 41 and up is a channel name for channel Tag-40,
                     // and 21 to 39 is a unit for channel Tag-20. Tag 40 and anything up to 20 are
                     // skipped. A non-numeric Tag makes Convert throw, and a null Tag gives 0.
-                    int index = Convert.ToInt32(((Label)ctrl).Tag);
+                    int index = Convert.ToInt32(ctrl.Tag);
                     if (index > 40)
                     {
-                        ((Label)ctrl).Text = adtext.analog_text_arr[index - 41].channel_name;
+                        ctrl.Text = adtext.analog_text_arr[index - 41].channel_name;
                     }
                     else if (index < 40 && index > 20)
                     {
-                        ((Label)ctrl).Text = adtext.analog_text_arr[index - 21].unit_str;
+                        ctrl.Text = adtext.analog_text_arr[index - 21].unit_str;
                     }
                 }
             }
@@ -112,10 +112,10 @@ namespace ADCtrlFunc
             {
                 if (ctrl is Label)
                 {
-                    int index = Convert.ToInt32(((Label)ctrl).Tag);
+                    int index = Convert.ToInt32(ctrl.Tag);
                     if (index > 40)
                     {
-                        ((Label)ctrl).Text = adtext.temp_text_arr[index - 41].channel_name;
+                        ctrl.Text = adtext.temp_text_arr[index - 41].channel_name;
                     }
                 }
             }
@@ -125,10 +125,10 @@ namespace ADCtrlFunc
                 if (ctrl is Label)
                 {
                     // Tag 1 to 16 selects the input name; Tag 0 or less is skipped.
-                    int index = Convert.ToInt32(((Label)ctrl).Tag);
+                    int index = Convert.ToInt32(ctrl.Tag);
                     if (index > 0)
                     {
-                        ((Label)ctrl).Text = adtext.input_text_arr[index-1];
+                        ctrl.Text = adtext.input_text_arr[index-1];
                     }
                 }
             }

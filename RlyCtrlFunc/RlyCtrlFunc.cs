@@ -53,7 +53,7 @@ namespace RlyCtrlFunc
             {
                 // Channel is the relay number and the last field is 1 for on or 0 for off. For
                 // example, channel 5 on gives "RELAY-SET-255,5,1".
-                return Encoding.ASCII.GetBytes(string.Format("RELAY-SET-255,{0},{1}", channel, (int)((onoff) ? 1 : 0)));
+                return Encoding.ASCII.GetBytes(string.Format("RELAY-SET-255,{0},{1}", channel, onoff ? 1 : 0));
             }
             /// <summary>
             /// 查询任一通道
@@ -82,7 +82,7 @@ namespace RlyCtrlFunc
             }
             public static byte[] H8ControlMulitiChannel(byte channel)
             {
-                return Encoding.ASCII.GetBytes(string.Format("RELAY-SET_ALL-255,{0}", (byte)(channel & 0xFF)));
+                return Encoding.ASCII.GetBytes(string.Format("RELAY-SET_ALL-255,{0}", channel));
             }
             public static byte[] GetAllRlyState()
             {
@@ -210,7 +210,7 @@ namespace RlyCtrlFunc
                             
                         }
                         // The result is true only when the last comma field is exactly "OK".
-                        rcv_packet.result = (tmpStr.Split(new char[] { ',' })[len1 - 1] == "OK") ? true : false;
+                        rcv_packet.result = tmpStr.Split(new char[] { ',' })[len1 - 1] == "OK";
                     }
                     return rcv_packet;
                 }
@@ -316,14 +316,14 @@ namespace RlyCtrlFunc
                 {
                     // Tags 1 to 32 are relay buttons. Tags 33 and 34, the ALL OFF and ALL ON
                     // buttons, have no image and are skipped.
-                    if ((Convert.ToInt32(((Button)ctrl).Tag) < 33))
+                    if (Convert.ToInt32(ctrl.Tag) < 33)
                     {
                         // Button tag n shows bit n-1 of the state mask. The image it replaces is
                         // disposed, and a missing icon file shows no image.
-                        int btn_index = Convert.ToInt32(((Button)ctrl).Tag);
-                        Image old_image = ((Button)ctrl).BackgroundImage;
+                        int btn_index = Convert.ToInt32(ctrl.Tag);
+                        Image old_image = ctrl.BackgroundImage;
                         string image_path = ((rcv_data & (1 << (btn_index - 1))) == 0) ? btn_off_image_path[btn_index - 1] : btn_on_image_path[btn_index - 1];
-                        ((Button)ctrl).BackgroundImage = File.Exists(image_path) ? Bitmap.FromFile(image_path) : null;
+                        ctrl.BackgroundImage = File.Exists(image_path) ? Bitmap.FromFile(image_path) : null;
                         old_image?.Dispose();
                     }
                 }
@@ -667,10 +667,7 @@ namespace RlyCtrlFunc
                 return HandleResult.Ignore;
             }
 
-            // 3.取出包头数据
-            byte[] buff = _packetData.GetRange(0, PacketHeadLength).ToArray();
-
-            // 4.就收到完整包处理接收数据，后做清理工作
+            // 3.就收到完整包处理接收数据，后做清理工作
             RlyMsgPacket rcv_packet = RlyMsgCmd.ParsePacket(_packetData.ToArray(), sender_tag);
             // ParsePacket returns null only for data under 20 bytes, which the length check above
             // has already returned on.
@@ -716,8 +713,6 @@ namespace RlyCtrlFunc
         /// <returns></returns>
         private HandleResult OnProcessFullPacket(RlyMsgPacket rcv_packet)
         {
-            HandleResult ret = HandleResult.Ok;
-            
             // READ, GET_INPUT and type-0 packets fall through without being logged or shown.
             switch (rcv_packet.type)
             {
@@ -773,7 +768,7 @@ namespace RlyCtrlFunc
                     break;
             }
 
-            return ret;
+            return HandleResult.Ok;
         }
 
         private string GetChannelByStr (string str)//rcv_packet.rcv_str

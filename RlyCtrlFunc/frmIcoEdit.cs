@@ -117,7 +117,7 @@ namespace RlyCtrlFunc
                 // name loaded from the settings file.
                 RlyCtrlFunc.path_on_off[2] = (string.IsNullOrEmpty(relay_name)) ? this.relay_name : relay_name;
 
-                if(rbTouch.Checked == true)
+                if (rbTouch.Checked)
                 {
                     RlyCtrlFunc.rly_control_mode = "touch";
                 }
@@ -145,7 +145,7 @@ namespace RlyCtrlFunc
             // There is one settings file per client IP. Without it the fields stay empty and Click
             // stays selected, so Save refuses until both icons are picked.
             string inifile = Application.StartupPath + "\\Settings\\" + this.client_ip + ".ini";
-            if (File.Exists(inifile) == false) return;
+            if (!File.Exists(inifile)) return;
 
             // The key is the index padded to two digits: index 3 reads "relay03", and the default
             // name is then "light03".
