@@ -114,21 +114,21 @@ namespace RlyCtrlFunc
                 else
                 {
                     RlyMsgPacket rcv_packet = new RlyMsgPacket();
-                    string tmpStr = Encoding.ASCII.GetString(data);
-                    int len1 = tmpStr.Split (new char[]{','}).Length;
+                    string rcv_str = Encoding.ASCII.GetString(data);
+                    int field_count = rcv_str.Split (new char[]{','}).Length;
                     // With fewer than three comma fields, the packet keeps type 0, which matches
                     // no RlyMsgType member. OnProcessFullPacket then takes no action for it.
-                    if (len1 < 3)
+                    if (field_count < 3)
                     {
                         //无效数据
                     }
                     else
                     {
-                        rcv_packet.rcv_str = tmpStr;
+                        rcv_packet.rcv_str = rcv_str;
                         rcv_packet.tag = channel;
-                        string str1 = tmpStr.Split(new char[] { ',' })[0];
-                        int len = str1.Split (new char[]{'-'}).Length;
-                        if (len < 3)
+                        string head_field = rcv_str.Split(new char[] { ',' })[0];
+                        int head_part_count = head_field.Split (new char[]{'-'}).Length;
+                        if (head_part_count < 3)
                         {
                             //无效数据
                         }
@@ -136,7 +136,7 @@ namespace RlyCtrlFunc
                         {
                             // The command word is the second '-' part of the first field, so
                             // "RELAY-STATE-255" gives "STATE".
-                            switch (str1.Split(new char[] { '-' })[1])
+                            switch (head_field.Split(new char[] { '-' })[1])
                             {
                                 case "SET":
                                     rcv_packet.type = RlyMsgType.CONTROL_ANY_CHANNEL;
@@ -144,12 +144,12 @@ namespace RlyCtrlFunc
                                 case "READ":
                                     // Keeps fields 1 and 2 joined by a comma, such as the channel
                                     // and its state.
-                                    rcv_packet.read_state = tmpStr.Split(new char[] { ',' })[1] +","+ tmpStr.Split(new char[] { ',' })[2];
+                                    rcv_packet.read_state = rcv_str.Split(new char[] { ',' })[1] +","+ rcv_str.Split(new char[] { ',' })[2];
                                     rcv_packet.type = RlyMsgType.CHECK_ANY_CHANNEL_STATE;
                                     break;
                                 case "GET_INPUT":
                                     byte input_val;
-                                    if (byte.TryParse(tmpStr.Split(new char[] { ',' })[1], out input_val))
+                                    if (byte.TryParse(rcv_str.Split(new char[] { ',' })[1], out input_val))
                                     {
                                         rcv_packet.input_state = input_val;
                                         rcv_packet.type = RlyMsgType.CHECK_RLY_INPUTS_STATE;
@@ -159,7 +159,7 @@ namespace RlyCtrlFunc
                                     rcv_packet.type = RlyMsgType.H32_CONTROL_MULITI;
                                     break;
                                 case "STATE":
-                                    string[] state_arr = tmpStr.Split(new char[] { ',' });
+                                    string[] state_arr = rcv_str.Split(new char[] { ',' });
                                     // A STATE reply needs the header, four byte fields and a
                                     // result field. Anything shorter, or any field that is not a
                                     // byte, leaves the type at 0.
@@ -210,7 +210,7 @@ namespace RlyCtrlFunc
                             
                         }
                         // The result is true only when the last comma field is exactly "OK".
-                        rcv_packet.result = tmpStr.Split(new char[] { ',' })[len1 - 1] == "OK";
+                        rcv_packet.result = rcv_str.Split(new char[] { ',' })[field_count - 1] == "OK";
                     }
                     return rcv_packet;
                 }
@@ -308,7 +308,7 @@ namespace RlyCtrlFunc
         }
 
 
-        private void SetBtnBackImage(uint rcv_data)
+        private void SetBtnBackImage(uint state_mask)
         {
             foreach (Control ctrl in grbCtrl.Controls)
             {
@@ -322,7 +322,7 @@ namespace RlyCtrlFunc
                         // disposed, and a missing icon file shows no image.
                         int btn_index = Convert.ToInt32(ctrl.Tag);
                         Image old_image = ctrl.BackgroundImage;
-                        string image_path = ((rcv_data & (1 << (btn_index - 1))) == 0) ? btn_off_image_path[btn_index - 1] : btn_on_image_path[btn_index - 1];
+                        string image_path = ((state_mask & (1 << (btn_index - 1))) == 0) ? btn_off_image_path[btn_index - 1] : btn_on_image_path[btn_index - 1];
                         ctrl.BackgroundImage = File.Exists(image_path) ? Bitmap.FromFile(image_path) : null;
                         old_image?.Dispose();
                     }
