@@ -174,12 +174,9 @@ namespace RlyCtrlFunc
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
             if (disposing)
             {
+                components?.Dispose();
                 pbRlyOn.Image?.Dispose();
                 pbRlyOff.Image?.Dispose();
             }
